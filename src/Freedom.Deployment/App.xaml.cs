@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Freedom.Deployment;
+
+public partial class App : Application
+{
+}
