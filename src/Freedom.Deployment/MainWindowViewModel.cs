@@ -12,7 +12,7 @@ public class MainWindowViewModel : ObservableRecipient
 
     private InstallerHelper _installerHelper;
 
-    private readonly string _urlPath = "https://downloads.example/freedom-velopack/RELEASES.zip";
+    private readonly string _urlPath = Environment.GetEnvironmentVariable("FREEDOM_RELEASES_URL") ?? "https://downloads.example/freedom-velopack/RELEASES.zip";
     private readonly string _appDataPath = "", _installerPath = "";
     private readonly string _releaseFileName = "Freedom_Release.zip";
     private readonly string _installerAppShellName = "Freedom.AppShell-win-Setup.exe";
