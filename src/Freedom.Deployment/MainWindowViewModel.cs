@@ -75,8 +75,7 @@ public class MainWindowViewModel : ObservableRecipient
     }
     private void CheckIfSoftwareInstallation()
     {
-        var rootFolder = "Freedom.AppShell";
-        var appShellFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), rootFolder, "packages");
+        var appShellFolder = Path.Combine(_appDataPath, "Freedom.AppShell", "packages");
 
         if (Directory.Exists(appShellFolder))
         {
